@@ -1,0 +1,9 @@
+namespace Nova.SampleFrameWork.Common
+{
+    /// <summary>
+    /// 服务基类
+    /// </summary>
+    public abstract class AbstractService<T>
+    {
+    }
+}
