@@ -31,10 +31,8 @@ namespace ThirdGenProtocolLib
             LogHelper.WriteLog(new MsgInfo() { Caption = "参数下发【MX】", Content = JsonConvert.SerializeObject(iPackage), ErrLevel = ErrLevel.Info });
             DeviceLogHelper.DeviceLog.LogDevices(isPublicDevice, listEquipment);
 
-            if (iPackage is PackageRequestV3)
+            if (iPackage is PackageRequestV3 package)
             {
-                PackageRequestV3 package = (PackageRequestV3)iPackage;
-
                 if (package.DataThree == null || package.DataThree.Length == 0)
                 {
                     DeviceLogHelper.DeviceLog.LogResult(PackageResult.Param);
@@ -119,10 +117,8 @@ namespace ThirdGenProtocolLib
             LogHelper.WriteLog(new MsgInfo() { Caption = "参数下发【MX】【Bin】", ErrLevel = ErrLevel.Info });
             DeviceLogHelper.DeviceLog.LogDevices(isPublicDevice, listEquipment);
 
-            if (iPackage is PackageRequestV3)
+            if (iPackage is PackageRequestV3 package)
             {
-                PackageRequestV3 package = (PackageRequestV3)iPackage;
-
                 if (package.DataThree == null || package.DataThree.Length == 0)
                 {
                     DeviceLogHelper.DeviceLog.LogResult(PackageResult.Param);
@@ -207,10 +203,9 @@ namespace ThirdGenProtocolLib
         {
             LogHelper.WriteLog(new MsgInfo() { Caption = "参数回读【MX】", Content = JsonConvert.SerializeObject(iPackage), ErrLevel = ErrLevel.Info });
             DeviceLogHelper.DeviceLog.LogDevice(isPublicDevice, Equipment);
-            if (iPackage is PackageRequestV3)
+            if (iPackage is PackageRequestV3 package)
             {
                 PackageReadResult result = new PackageReadResult();
-                PackageRequestV3 package = (PackageRequestV3)iPackage;
 
                 if (package.Length == 0)
                 {
